@@ -183,7 +183,7 @@ namespace Assets.Scripts
         }
 
         // Check if CAM is touching a trigger that has Clouds
-        void OnTriggerEnter(Component other)
+        void OnTriggerEnter(Collider other)
         {
             if (other.CompareTag("Cloud"))
             {
@@ -192,7 +192,7 @@ namespace Assets.Scripts
             }
         }
 
-        void OnTriggerExit(Component other)
+        void OnTriggerExit(Collider other)
         {
             if (other.CompareTag("Cloud"))
             {

@@ -11,6 +11,8 @@ namespace Assets.Scripts
 
         public bool IsMoving;
 
+        public int ClientId;
+
         public Vector3 CameraZoomInOffset = new Vector3(0, 15, -10);
 
         private bool _selected;

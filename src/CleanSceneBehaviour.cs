@@ -25,7 +25,7 @@ namespace Assets.Scripts
 
             // With 0 seconds the state change still waits until a following frame, after the
             // destroys have completed.
-            StartCoroutine(WaitBeforeQuit(0));
+            GameManager.Instance.StartCoroutine(WaitBeforeQuit(0));
 
         }
 

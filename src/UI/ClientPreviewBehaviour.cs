@@ -33,7 +33,7 @@ namespace Assets.Scripts.UI
             // may change it.
             this.CityUiManager.StateChangeEvent += (oldState, newState) =>
             {
-                if (oldState == CityUiState.ClientDetail && newState == CityUiState.Normal)
+                if (oldState == CityUiState.ClientDetail && newState == CityUiState.ClientPreview)
                 {
                     this.CollectGameObject.SetActive(this._client.HasCollect);
                 }

@@ -25,13 +25,13 @@ namespace Assets.Scripts.UI
                 // setting an equipment does not.
                 if (value == null)
                 {
-                    gameObject.GetComponentInChildren<Text>().text = "-";
+                    gameObject.GetComponentInChildren<Text>(true).text = "-";
                     interactable = false;
                 }
                 else
                 {
                     this._equipment = value;
-                    gameObject.GetComponentInChildren<Text>().text = this._equipment.ShortName;
+                    gameObject.GetComponentInChildren<Text>(true).text = this._equipment.ShortName;
                 }
             }
         }

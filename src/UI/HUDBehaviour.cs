@@ -68,7 +68,7 @@ namespace Assets.Scripts.UI
 
             SoundToggle.onValueChanged.AddListener((value) =>
             {
-                SoundManager.Instance.State = value ? SoundManagerState.Play : SoundManagerState.Mute;
+                SoundManager.Instance.State = value ? SoundManagerState.All : SoundManagerState.Mute;
                 SoundManager.Instance.SavePlayerPref();
             });
         }

@@ -208,7 +208,7 @@ namespace Assets.Scripts.UI
 
         private void Start()
         {
-            if (GameManager.Instance.CurrentGameState == GameState.Undefined)
+            if (GameManager.Instance.CurrentGameState == GameState.Void)
                 GameManager.Instance.CurrentGameState = GameState.Start;
 
             _eventSystem = EventSystem.current;
@@ -462,7 +462,7 @@ namespace Assets.Scripts.UI
                 case State.Login:
                     LoginPasswordInput.text = null;
 
-                    if (_lastEmail != null)
+                    if (!string.IsNullOrEmpty(_lastEmail))
                     {
                         LoginEmailInput.text = _lastEmail;
 
@@ -595,7 +595,7 @@ namespace Assets.Scripts.UI
                 case State.Register:
                     if (response.code == ServerResponseCode.Ok)
                     {
-                        RegisterEmailInput.text = LoginEmailInput.text;
+                        LoginEmailInput.text = RegisterEmailInput.text;
 
                         // Analytics - register event
                         var analyticsValues = new Dictionary<string, object> {

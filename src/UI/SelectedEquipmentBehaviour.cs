@@ -45,7 +45,7 @@ namespace Assets.Scripts.UI
                     base.GetComponentInChildren<Text>().text = value.Name;
                     // Correct when the selected client's equipment list holds this item; needs a
                     // CityUiManager in the scene.
-                    this.State = (FindObjectOfType<CityUiManager>().SelectedClient.Equipments.Contains(value) ? SelectedEquipmentState.Correct : SelectedEquipmentState.Filled);
+                    this.State = (FindObjectOfType<CityUiManager>().SelectedClient.Equipments.Contains(value) ? SelectedEquipmentState.Good : SelectedEquipmentState.Bad);
                 }
                 else
                 {
