@@ -91,7 +91,6 @@ namespace Assets.Scripts
         {
             Instance = this;
             DontDestroyOnLoad(gameObject);
-            DataReadyEvent = null;
             RemoteServer = new RemoteServer();
         }
 

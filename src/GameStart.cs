@@ -1,5 +1,4 @@
 using System.Linq;
-using Assets.Scripts.Model;
 using UnityEngine;
 
 namespace Assets.Scripts
@@ -13,11 +12,6 @@ namespace Assets.Scripts
         private static void OnLoad()
         {
             Debug.Log("Game start");
-
-            // the data of an earlier run in the same process (Unity keeps static state when the domain is not reloaded)
-            Database.Destroy();
-            Player.Destroy();
-            Client.DestroyAll();
 
             var gameManager = new GameObject("GameManager");
             gameManager.tag = "NeverDestroy";

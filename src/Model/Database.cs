@@ -40,8 +40,6 @@ namespace Assets.Scripts.Model
 
         public static void Destroy()
         {
-            if (_instance != null)
-                DataProcessedEvent -= _instance.OnDataProcessedEvent;
             _instance = null;
         }
 
