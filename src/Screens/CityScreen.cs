@@ -58,7 +58,7 @@ namespace Assets.Scripts
                 UiFactory.Label("Building" + client.clientId + "Name", building.transform, client.clientName);
             }
 
-            foreach (var position in new[] { new Vector3(20, 25, -20), new Vector3(-20, 25, -10) })
+            foreach (var position in new[] { new Vector3(20, 25, -20), new Vector3(-20, 25, -20) })
             {
                 var cloud = UiFactory.Node("Cloud" + (position.x > 0 ? "East" : "West"), root.transform);
                 cloud.tag = "Cloud";

@@ -30,6 +30,11 @@ namespace Assets.Scripts.UI
                 var oldState = this._state;
                 Debug.Log("CityUiState: " + oldState + " > " + value);
                 this._state = value;
+                if (value == CityUiState.Navigation)
+                {
+                    // Back to navigation (e.g. after a level change) leaves the selected building too.
+                    CameraBehaviour.Main.Unselect();
+                }
                 for (int i = 0; i < this.Panels.Length; i++)
                 {
                     this.Panels[i].SetActive(i == (int)value);
@@ -64,7 +69,10 @@ namespace Assets.Scripts.UI
         {
             if (selected == null)
             {
-                this.State = CityUiState.Navigation;
+                if (this.State == CityUiState.ClientPreview)
+                {
+                    this.State = CityUiState.Navigation;
+                }
                 return;
             }
             this.SelectedClient = Client.Get(selected.ClientId);
