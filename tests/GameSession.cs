@@ -26,13 +26,20 @@ namespace Tests
         public string Screen { get { return Player.Screen; } }
         private readonly int _port;
 
-        public GameSession(bool debugBuild = false, string playerPrefs = null)
+        /// <param name="editData">edits the server's data file's text for this run</param>
+        public GameSession(bool debugBuild = false, string playerPrefs = null, Func<string, string> editData = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             _port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Server = new GameServer.Server(Path.Combine(AppContext.BaseDirectory, "data.json"));
+            var data = Path.Combine(AppContext.BaseDirectory, "data.json");
+            if (editData != null)
+            {
+                var text = editData(File.ReadAllText(data));
+                File.WriteAllText(data = Path.GetTempFileName(), text);
+            }
+            Server = new GameServer.Server(data);
             Server.MailSent += Mails.Add;
             Server.Start(_port);
             GameManager.Host = "http://127.0.0.1:" + _port;

@@ -261,14 +261,16 @@ namespace Assets.Scripts.UI
                 if (questionBehaviour == this._currentQuestionBehaviour) continue;
                 // exclude not matching question
                 if (questionBehaviour.ClientQuestion.EquipmentId != equipment.Id) continue;
-                // if other equipment is used,swap.
+                // already in its slot: nothing to buy.
+                if (equipment.Equals(questionBehaviour.Equipment)) return;
+                // if other equipment is used,swap: it moves to the current slot, whose equipment
+                // is the one replaced in the selection (nothing is replaced without a swap).
+                var replaced = questionBehaviour.Equipment != null ? this._currentQuestionBehaviour.Equipment : null;
                 if (questionBehaviour.Equipment != null)
                 {
                     this._currentQuestionBehaviour.Equipment = questionBehaviour.Equipment;
                 }
-                // The second argument is the equipment being replaced, read before it is
-                // overwritten on the next line.
-                this._client.SelectEquipment(equipment, questionBehaviour.Equipment);
+                this._client.SelectEquipment(equipment, replaced);
                 questionBehaviour.Equipment = equipment;
                 return;
             }

@@ -12,7 +12,6 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
-        [NonSerialized] internal bool keep;
         internal bool active = true;
         string ownTag = "Untagged";
 

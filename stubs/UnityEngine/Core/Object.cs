@@ -27,12 +27,9 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
 
-        public static void Destroy(Object obj, float t = 0f) { if (obj) World.DestroyLater(obj, t); }
-        public static void DontDestroyOnLoad(Object target)
-        {
-            var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go) go.transform.root.gameObject.keep = true;
-        }
+        public static void Destroy(Object obj) { if (obj) World.DestroyLater(obj); }
+        // No scene is ever loaded here, so every object already stays.
+        public static void DontDestroyOnLoad(Object target) { }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)World.Clone(original, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)World.Clone(original, parent); }

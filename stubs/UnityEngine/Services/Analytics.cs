@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace UnityEngine.Analytics
 {
-    public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled }
+    public enum AnalyticsResult { Ok }
     public enum AuthorizationNetwork { None, Internal }
 
     public static class AnalyticsEvent
@@ -41,8 +41,6 @@ namespace UnityEngine
     public static class RemoteSettings
     {
         public static int GetInt(string key, int defaultValue = 0) { return defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0f) { return defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return defaultValue; }
-        public static bool GetBool(string key, bool defaultValue = false) { return defaultValue; }
     }
 }

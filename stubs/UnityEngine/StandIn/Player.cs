@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 
 namespace UnityStandIn
 {
@@ -26,7 +25,7 @@ namespace UnityStandIn
         {
             World.Reset();
             Time.time = 0; Time.frameCount = 0;
-            Input.Reset(); Physics.Reset(); SceneManager.Reset(); PlayerPrefs.Reload();
+            Input.Reset(); Physics.Reset(); PlayerPrefs.Reload();
             var starts = game.SelectMany(a => a.GetTypes())
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>())).Where(x => x.a != null)

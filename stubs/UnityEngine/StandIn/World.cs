@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
 namespace UnityStandIn
@@ -17,9 +16,7 @@ namespace UnityStandIn
         static readonly List<Behaviour> pendingStart = new List<Behaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Object> pendingDestroy = new List<Object>();
-        static readonly List<(Object obj, float at)> timedDestroy = new List<(Object, float)>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
-        internal static string sceneToLoad;
 
         // ---- messages ----
         internal static MethodInfo Find(Type type, string name, int args)
@@ -96,10 +93,9 @@ namespace UnityStandIn
             if (on) Call(b, "OnEnable"); else Call(b, "OnDisable");
         }
 
-        internal static void DestroyLater(Object obj, float t)
+        internal static void DestroyLater(Object obj)
         {
-            if (t > 0) timedDestroy.Add((obj, Time.time + t));
-            else if (!pendingDestroy.Contains(obj)) pendingDestroy.Add(obj);
+            if (!pendingDestroy.Contains(obj)) pendingDestroy.Add(obj);
         }
 
         internal static void DestroyNow(Object obj)
@@ -215,28 +211,18 @@ namespace UnityStandIn
 
         static void EndOfFrame()
         {
-            foreach (var t in timedDestroy.ToArray())
-                if (Time.time >= t.at - 1e-4f) { timedDestroy.Remove(t); if (!pendingDestroy.Contains(t.obj)) pendingDestroy.Add(t.obj); }
             while (pendingDestroy.Count > 0)
             {
                 var o = pendingDestroy[0];
                 pendingDestroy.RemoveAt(0);
                 if (o) DestroyNow(o);
             }
-            if (sceneToLoad != null)
-            {
-                var scene = sceneToLoad;
-                sceneToLoad = null;
-                foreach (var go in Objects.Where(g => g.transform.parent == null && !g.keep).ToArray()) DestroyNow(go);
-                try { SceneManager.Loaded(scene); } catch (Exception e) { Debug.LogException(e); }
-            }
         }
 
         internal static bool Busy()
         {
-            if (pendingDestroy.Count > 0 || sceneToLoad != null || WWW.inFlight > 0) return true;
+            if (pendingDestroy.Count > 0 || WWW.inFlight > 0) return true;
             float soon = Time.time + Time.deltaTime * 1.5f;
-            if (timedDestroy.Any(t => t.at <= soon)) return true;
             if (pendingStart.Any(b => b && b.isActiveAndEnabled)) return true;
             foreach (var co in coroutines)
             {
@@ -319,8 +305,7 @@ namespace UnityStandIn
         {
             foreach (var go in Objects.Where(g => g.transform.parent == null).ToArray()) if (go) DestroyNow(go);
             Objects.Clear();
-            pendingStart.Clear(); coroutines.Clear(); pendingDestroy.Clear(); timedDestroy.Clear();
-            sceneToLoad = null;
+            pendingStart.Clear(); coroutines.Clear(); pendingDestroy.Clear();
         }
     }
 }
