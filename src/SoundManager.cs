@@ -24,11 +24,12 @@ namespace Assets.Scripts
             get { return _state; }
             set
             {
+                // the state before this assignment, even an unchanged one, is what ResetLastState restores
+                _lastState = _state;
                 if (_state == value)
                     return;
 
                 Debug.Log("SoundManagerState: " + _state + " > " + value);
-                _lastState = _state;
                 _state = value;
 
                 PlayMusic();
