@@ -16,8 +16,7 @@ namespace Tests
     {
         private static GameSession Login(GameSession game)
         {
-            // the camera glides to its start once the city loads, and takes no clicks meanwhile
-            game.Run("type LoginEmail debug@agence-paris.fr", "type LoginPassword Debug123", "click LoginSubmit", "wait 1");
+            game.Login("debug@agence-paris.fr", "Debug123");
             return game;
         }
 

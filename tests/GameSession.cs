@@ -93,7 +93,8 @@ namespace Tests
 
         public string Login(string email, string password)
         {
-            return Run("type LoginEmail " + email, "type LoginPassword " + password, "click LoginSubmit");
+            // the city's camera glides to its start once the city loads, and takes no clicks meanwhile
+            return Run("type LoginEmail " + email, "type LoginPassword " + password, "click LoginSubmit", "wait 1");
         }
 
         public void Dispose()
