@@ -221,6 +221,13 @@ namespace Tests
                 Assert.StartsWith("HudMessage \"Félicitations, Debugville se développe", game.Line("HudMessage"));
                 Assert.Equal("Niveau 2", game.Text("CityLevel2"));
                 Assert.Null(game.Line("CityLevel1"));
+
+                // the camera stays still until the message is closed
+                var position = Camera.main.transform.position;
+                game.Run("hold RightArrow 1");
+                CameraAt(position);
+                game.Run("click CloseMessageButton", "hold RightArrow 1");
+                Assert.True(Camera.main.transform.position.x > position.x + 1);
             }
         }
 

@@ -47,7 +47,7 @@ namespace Assets.Scripts.UI
             this.CityUiManager.HudBehaviour.ProgressBar.AnimationStartEvent += () =>
             {
                 // Locks exit and camera only when a new level will load; AnimationEndEvent
-                // restores both.
+                // restores the exit, the HUD's CloseMessage the camera.
                 if (Player.Instance.GetLevelToLoad() > this.CityUiManager.HudBehaviour.CityLevelManager.CurrentLevel)
                 {
                     this.ExitButton.gameObject.SetActive(false);
@@ -57,7 +57,6 @@ namespace Assets.Scripts.UI
             this.CityUiManager.HudBehaviour.ProgressBar.AnimationEndEvent += () =>
             {
                 this.ExitButton.gameObject.SetActive(true);
-                CameraBehaviour.Main.Interactable = true;
             };
         }
 

@@ -167,6 +167,7 @@ namespace Assets.Scripts.UI
                 this.MessageText.text = "Bravo, " + Player.Instance.CityName + " grandit encore. \nContinue comme ça !";
             }
             FindObjectOfType<CityUiManager>().State = CityUiState.Navigation;
+            CameraBehaviour.Main.Interactable = false;
             this.GetComponent<Animator>().Play("HUDCanvasChangeLevel");
         }
 
