@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -53,7 +55,13 @@ namespace Tests
                 Assert.Equal("Code de parrainage inconnu", game.Text("Message"));
                 Assert.Empty(game.Mails);
 
-                Register(game, "jean.dupont@agence-lyon.fr", "Secret12", "Secret12", "DEBUG1");
+                // the signup's analytics event names the sponsor the server answers
+                var log = new StringWriter();
+                var error = Console.Error;
+                Console.SetError(log);
+                try { Register(game, "jean.dupont@agence-lyon.fr", "Secret12", "Secret12", "DEBUG1"); }
+                finally { Console.SetError(error); }
+                Assert.Contains("referral_name=Debug", log.ToString());
                 Assert.Equal("jean.dupont@agence-lyon.fr", game.Text("LoginEmail"));
                 Assert.Contains("jean.dupont@agence-lyon.fr", game.Mails.Single());
             }

@@ -603,7 +603,7 @@ namespace Assets.Scripts.UI
                             { "user_email", response.Data["userEmail"] },
                         };
 
-                        if (analyticsValues.ContainsKey("referralName"))
+                        if (response.Data.ContainsKey("referralName"))
                         {
                             analyticsValues["referral_name"] = response.Data["referralName"];
                         }
