@@ -6,7 +6,7 @@ using UnityEngine.UI;
 namespace Assets.Scripts.UI
 {
     /// <summary>
-    /// One slot for a proposed equipment; its state tells empty, filled or correct.
+    /// One slot for a proposed equipment; its state tells empty, bad or good.
     /// </summary>
     public class SelectedEquipmentBehaviour : MonoBehaviour
     {
