@@ -49,7 +49,7 @@ namespace Tests
                 Assert.Equal("300", game.Text("ScoreCapital"));
                 Assert.Equal("1,141 pts", game.Text("ScoreTotal"));
                 Assert.Equal("741", game.Text("ScoreProgressValue"));
-                Assert.Equal(new[] { "UserScoreboardViewport: 1 - Debug 440 *", "AgencyScoreboardViewport: 1 - Debug 440 *",
+                Assert.Equal(new[] { "UserScoreboardViewport: 1 - Debug 1,141 *", "AgencyScoreboardViewport: 1 - Debug 1,141 *",
                     "UserScoreboardViewport: 2 - Jean Dupont 200" }, Rows());
                 game.Run("click CloseScoreButton", "click ScoreButton");
                 Assert.Equal(3, Rows().Length);
