@@ -17,14 +17,9 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) { Set(name, value, value ? "true" : "false"); }
         public void SetInteger(string name, int value) { Set(name, value, value.ToString(CultureInfo.InvariantCulture)); }
-        public void SetFloat(string name, float value) { parameters[name] = value; }
-        public void SetTrigger(string name) { Set(name, true, "true"); }
-
-        public bool GetBool(string name) { return parameters.TryGetValue(name, out var v) && v is bool b && b; }
-        public int GetInteger(string name) { return parameters.TryGetValue(name, out var v) && v is int i ? i : 0; }
 
         // Stand-in only (the animation assets are missing): `state` is a Play name, or "param=value" entered when
-        // SetBool/SetInteger/SetTrigger sets that parameter to that value (bools and triggers as true/false).
+        // SetBool/SetInteger sets that parameter to that value (bools as true/false).
         public void SetStateEvents(string state, params string[] events) { stateEvents[state] = events; }
 
         void Set(string name, object value, string text)

@@ -16,7 +16,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
         public bool mute;

@@ -53,8 +53,6 @@ namespace UnityEngine.Video
             if (started != null) started(this);
         }
 
-        public void Pause() { isPlaying = false; }
-
         public void Stop()
         {
             if (isPlaying || isPrepared) Debug.Log("VideoPlayer: stop " + url);

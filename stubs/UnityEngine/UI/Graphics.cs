@@ -13,7 +13,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text = "";
-        public int fontSize = 14;
 
         internal override string StandInDescribe() { return enabled ? "\"" + text + "\"" : null; }
     }
@@ -21,9 +20,6 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
-        float fill = 1f;
-
-        public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
     }
 
     public class RawImage : MaskableGraphic

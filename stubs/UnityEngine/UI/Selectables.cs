@@ -113,8 +113,6 @@ namespace UnityEngine.UI
         // Focused while it is the selected object.
         public bool isFocused { get { return EventSystem.current.currentSelectedGameObject == gameObject; } }
 
-        public void ActivateInputField() { Select(); }
-
         internal override void Press() { Select(); }
 
         internal override bool StandInType(string typed)
