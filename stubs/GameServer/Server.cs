@@ -296,9 +296,6 @@ namespace GameServer
             else if (f["query-get-selectedequipments"] != null) rows = _data.selectedEquipments.Where(p => p.cityId == I("cityId"));
             else if (f["query-get-askedquestions"] != null) rows = _data.askedQuestions.Where(p => p.cityId == I("cityId"));
             else if (f["query-get-scores"] != null) rows = scores.Where(s => f["agencyId"] == null || s.agencyId == I("agencyId"));
-            else if (f["query-get-agency-scores"] != null)
-                rows = _data.agencies.Select(a => new { a.agencyName, a.agencyId, score = scores.Where(s => s.agencyId == a.agencyId).Sum(s => s.score) })
-                                     .OrderByDescending(a => a.score);
             else if (f["query-get-mgscoresmax"] != null)
                 rows = from s in _data.miniGameScores.Where(s => s.gameId == I("gameId")).OrderByDescending(s => s.score).Take(1)
                        join u in _data.users on s.userId equals u.userId
