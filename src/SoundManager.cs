@@ -91,11 +91,6 @@ namespace Assets.Scripts
                 return;
 
             var clip = SfxClips.FirstOrDefault(c => c.name == clipName);
-            if (clip == null)
-            {
-                Debug.LogWarning("No sound effect named " + clipName);
-                return;
-            }
 
             SfxSource.pitch = pitch;
             SfxSource.PlayOneShot(clip, volume);

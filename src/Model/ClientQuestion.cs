@@ -19,8 +19,6 @@ namespace Assets.Scripts.Model
             EquipmentId = item.equipmentId;
             Question = item.question;
             Reply = item.reply;
-            // The field initialiser acts as default when remote settings have no value.
-            Price = RemoteSettings.GetInt("QuestionPrice", Price);
         }
 
         public delegate void AskedChangeAction(bool asked);

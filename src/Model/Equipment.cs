@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 namespace Assets.Scripts.Model
 {
@@ -9,7 +8,6 @@ namespace Assets.Scripts.Model
         public string Name;
         public string ShortName;
         public string Description;
-        public string ClientType;
 
         public int Price = 10;
 
@@ -19,9 +17,6 @@ namespace Assets.Scripts.Model
             Name = item.equipmentName;
             ShortName = item.equipmentTypeName;
             Description = item.equipmentDescription;
-            ClientType = item.clientType;
-            // The field initialiser acts as default when remote settings have no value.
-            Price = RemoteSettings.GetInt("EquipmentPrice", Price);
         }
 
         public override string ToString()
