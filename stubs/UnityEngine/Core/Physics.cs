@@ -10,6 +10,11 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f, nearClipPlane = 0.3f;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
+        internal override string StandInDescribe()
+        {
+            var p = transform.position;
+            return enabled ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "[camera {0:F1} {1:F1} {2:F1}]", p.x, p.y, p.z) : null;
+        }
         public static Camera main
         {
             get
