@@ -125,6 +125,19 @@ namespace Tests
                 Assert.Equal("Lyonnaise", game.Text("HudCityName"));
                 Assert.Equal("Jean Dupont", game.Text("HudUserName"));
             }
+
+            // a player with a city and no avatar goes to the avatar screen; who logs in after him sees his own city
+            using (var game = new GameSession(editData: data => data
+                .Replace("\"users\": [", "\"users\": [ { \"userId\": 2, \"userName\": \"Autre\", \"userEmail\": \"autre@agence-paris.fr\", \"userPass\": \"82fd6c1128ad545bd52ec4c26cb08351\", \"confirmed\": true, \"agencyId\": 1, \"referralCode\": \"AUTRE2\", \"tokenCode\": \"autre\" },")
+                .Replace("\"cities\": [", "\"cities\": [ { \"cityId\": 2, \"cityName\": \"Autreville\", \"userId\": 2 },")
+                .Replace("\"selectedEquipments\": [", "\"selectedEquipments\": [ { \"cityId\": 2, \"clientId\": 1, \"equipmentId\": 3 },")))
+            {
+                game.Login("autre@agence-paris.fr", "Debug123");
+                game.Run("click Cancel");
+                game.Login(DebugEmail, "Debug123");
+                game.Run("click Building1", "click DetailsButton");
+                Assert.Equal("Habitation", game.Text("ProposeEquipment1Text"));
+            }
         }
 
         [Fact]

@@ -497,6 +497,8 @@ namespace Assets.Scripts.Model
         {
             _isFetchAllCityData = true;
             IsDataComplete = false;
+            SelectedEquipments = null;
+            AskedQuestions = null;
 
             FetchClients();
             FetchEquipments();
