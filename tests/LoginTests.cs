@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Assets.Scripts;
 using UnityEngine.EventSystems;
 using Xunit;
 
@@ -121,6 +122,15 @@ namespace Tests
 
                 game.Run("click AvatarWomen1", "type CityName Ly");
                 Assert.EndsWith("[button, off]", game.Line("AvatarSubmit"));
+
+                // a city the server can't be reached for sends the player back to the login, told so
+                var host = GameManager.Host;
+                GameManager.Host = "http://127.0.0.1:1";
+                game.Run("type CityName Lyonnaise", "click AvatarSubmit");
+                GameManager.Host = host;
+                Assert.Equal("Un problème est survenu durant la création de ta ville, essaie encore", game.Text("Message"));
+                game.Run("type LoginPassword Secret12", "click LoginSubmit", "click AvatarWomen1");
+
                 game.Run("type CityName Lyonnaise", "click AvatarSubmit");
                 Assert.Equal("Lyonnaise", game.Text("HudCityName"));
                 Assert.Equal("Jean Dupont", game.Text("HudUserName"));

@@ -91,10 +91,12 @@ namespace Assets.Scripts.Model
             if (www.error != null)
             {
                 Debug.LogError(www.error);
+                callback(null, args);
             }
             else if(www.text == string.Empty)
             {
                 Debug.LogError("Null response from server");
+                callback(null, args);
             }else
             {
                 Debug.Log("Response : " + www.text);

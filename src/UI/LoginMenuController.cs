@@ -437,8 +437,8 @@ namespace Assets.Scripts.UI
 
                 } else
                 {
-                    DisplayMessage("Un problème est survenu durant la création de ta ville, essaie encore", ErrorColor);
                     LoginMenuState = State.Login;
+                    DisplayMessage("Un problème est survenu durant la création de ta ville, essaie encore", ErrorColor);
                 }
             }
         }
