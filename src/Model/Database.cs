@@ -665,6 +665,7 @@ namespace Assets.Scripts.Model
             form.AddField("query-save-city", 1);
             form.AddField("data", jsonData);
 
+            IsDirty = false;
             GameManager.Instance.StartCoroutine(SendForm(GameManager.Host + QueryScriptUrl, form, (response, args) =>
             {
                 var json = QuerySetResponse.CreateFromJson(response);
@@ -672,6 +673,7 @@ namespace Assets.Scripts.Model
                 if (json == null)
                 {
                     Debug.LogError(response);
+                    IsDirty = true;
                     if (DataPushedEvent != null)
                         DataPushedEvent(false);
 
@@ -681,6 +683,7 @@ namespace Assets.Scripts.Model
                 if (json.error != null)
                 {
                     Debug.LogError(json.error);
+                    IsDirty = true;
                     if (DataPushedEvent != null)
                         DataPushedEvent(false);
 
@@ -690,8 +693,6 @@ namespace Assets.Scripts.Model
                 Debug.Log("City progress saved: " + json.numRows + " rows modified");
                 if (DataPushedEvent != null)
                     DataPushedEvent(true);
-
-                IsDirty = false;
 
                 return json.numRows > 0;
             }));
