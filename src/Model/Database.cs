@@ -40,6 +40,8 @@ namespace Assets.Scripts.Model
 
         public static void Destroy()
         {
+            if (_instance != null)
+                DataProcessedEvent -= _instance.OnDataProcessedEvent;
             _instance = null;
         }
 
