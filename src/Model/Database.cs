@@ -114,6 +114,8 @@ namespace Assets.Scripts.Model
                     Debug.LogError("Unable to process received data : " + www.text);
                 }
             }
+
+            www.Dispose();
         }
 
         private void FetchClients()

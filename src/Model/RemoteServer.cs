@@ -37,6 +37,7 @@ namespace Assets.Scripts.Model
                 Debug.Log("Response : " + www.text);
                 response = ServerResponse.CreateFromJson(www.text);
             }
+            www.Dispose();
 
             if (ServerResponded != null)
                 ServerResponded(response);

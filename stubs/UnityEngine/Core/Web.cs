@@ -21,7 +21,7 @@ namespace UnityEngine
         }
     }
 
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static int running;
         internal static int inFlight { get { return Volatile.Read(ref running); } }
@@ -64,6 +64,9 @@ namespace UnityEngine
             catch (Exception e) { error = e.InnerException?.Message ?? e.Message; }
             finally { done = true; Interlocked.Decrement(ref running); }
         }
+
+        // Nothing native is held here: Send disposes the response it reads.
+        public void Dispose() { }
 
         // Blocks (up to the timeout) until some request in flight ends.
         internal static void WaitAny(int milliseconds)
