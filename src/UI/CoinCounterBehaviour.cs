@@ -131,7 +131,8 @@ namespace Assets.Scripts.UI
 
         public void PlayLackingCoins()
         {
-            this.Animator.Play("CoinSlotLack");
+            if (this.Animator)
+                this.Animator.Play("CoinSlotLack");
         }
     }
 }
