@@ -96,8 +96,7 @@ namespace Assets.Scripts.UI
             if (!keys.Contains(clientQuestion.EquipmentId))
             {
                 rnd = new System.Random();
-                // The upper bound of Next is exclusive, so the last button is never replaced.
-                var index = rnd.Next(0, EquipmentButtons.Length - 1);
+                var index = rnd.Next(0, EquipmentButtons.Length);
                 keys[index] = clientQuestion.EquipmentId;
             }
             for (int i = 0; i < EquipmentButtons.Length; i++)
