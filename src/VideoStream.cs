@@ -132,6 +132,8 @@ namespace Assets.Scripts
         public void Stop()
         {
             this._videoPlayer.Stop();
+            // the skip button's delay ends with the video
+            StopAllCoroutines();
             if (SkipButton != null)
             {
                 SkipButton.gameObject.SetActive(false);

@@ -136,6 +136,7 @@ namespace UnityEngine
             if (!go.activeInHierarchy) { Debug.LogError("Coroutine couldn't be started because " + name + " is inactive"); return null; }
             return World.StartCoroutine(this, routine);
         }
+        public void StopAllCoroutines() { World.StopCoroutines(this, null); }
     }
 
     public class YieldInstruction { }
