@@ -146,7 +146,7 @@ namespace Assets.Scripts
         float _momentumDurationSpeed;
         float _momentumSpeedFactor;
         float _smoothDampingTime;
-        private bool InterectableLastFrame;
+        private bool _interactableLastFrame;
         #endregion
 
         private void Awake()
@@ -269,7 +269,7 @@ namespace Assets.Scripts
                         // Touch input needs Interactable on this frame and the previous one, so
                         // the frame a UI is dismissed cannot also pan or select. The
                         // previous-frame flag is updated only at the end of Update.
-                        if (Interactable && InterectableLastFrame) // Pour eviter le raycast impair lors du démontage d'une UI
+                        if (Interactable && _interactableLastFrame) // Pour eviter le raycast impair lors du démontage d'une UI
                         {
                             TouchDragControl();
 
@@ -319,9 +319,9 @@ namespace Assets.Scripts
             // Runs after every movement path, including follow and momentum, so the local x and z
             // always end inside the bounds. Y is never clamped.
             CheckClamp(); // Check the boundaries every frame
-            if (InterectableLastFrame != Interactable)
+            if (_interactableLastFrame != Interactable)
             {
-                InterectableLastFrame = Interactable;
+                _interactableLastFrame = Interactable;
             }
         }
 
@@ -564,7 +564,7 @@ namespace Assets.Scripts
         {
             // Pixels of touch delta per frame become world units. A 24 px delta with dt 0.016 and
             // Speed 10 moves 0.32 units.
-            int catDebug = 12;
+            int touchDampeningCoef = 12;
 
             if (Input.touchCount > 0)
             {
@@ -587,8 +587,8 @@ namespace Assets.Scripts
 
                     Vector3
                         tempMove = InvertControl
-                            ? new Vector3(-touchVelocity.x * Time.deltaTime * Speed / catDebug, 0f, -touchVelocity.y * Time.deltaTime * Speed / catDebug)
-                            : new Vector3(touchVelocity.x * Time.deltaTime * Speed / catDebug, 0f, touchVelocity.y * Time.deltaTime * Speed / catDebug);
+                            ? new Vector3(-touchVelocity.x * Time.deltaTime * Speed / touchDampeningCoef, 0f, -touchVelocity.y * Time.deltaTime * Speed / touchDampeningCoef)
+                            : new Vector3(touchVelocity.x * Time.deltaTime * Speed / touchDampeningCoef, 0f, touchVelocity.y * Time.deltaTime * Speed / touchDampeningCoef);
 
                     transform.Translate(tempMove, Space.World);
 

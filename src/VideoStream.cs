@@ -121,7 +121,7 @@ namespace Assets.Scripts
                 this._image.texture = _loadingTexture;
                 this._image.color = this._loadingColor;
             }
-            AddListenners();
+            AddListeners();
             // Playback starts in OnPrepareCompleted, not here, because the stream must be prepared
             // first.
             this._videoPlayer.Prepare();
@@ -138,7 +138,7 @@ namespace Assets.Scripts
             {
                 SkipButton.gameObject.SetActive(false);
             }
-            RemoveListenners();
+            RemoveListeners();
             Clean();
             // _videoPlayer still refers to the component removed by Clean, since Destroy is
             // deferred to the end of the frame.
@@ -161,14 +161,14 @@ namespace Assets.Scripts
 
         #region Listeners
 
-        private void AddListenners()
+        private void AddListeners()
         {
             this._videoPlayer.prepareCompleted += OnPrepareCompleted;
             this._videoPlayer.started += OnPlayingStarted;
             this._videoPlayer.loopPointReached += OnLoopPointReached;
         }
 
-        private void RemoveListenners()
+        private void RemoveListeners()
         {
             this._videoPlayer.prepareCompleted -= OnPrepareCompleted;
             this._videoPlayer.started -= OnPlayingStarted;

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace Assets.Scripts.UI
 {
     /// <summary>
-    /// EquipmentButtons are toogle buttons that exports an equipment
+    /// EquipmentButtons are toggle buttons that exports an equipment
     /// Its text will be changed to the equipment's ShortName field
     /// </summary>
     public class EquipmentButtonBehaviour : Toggle

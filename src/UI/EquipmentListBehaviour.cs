@@ -50,7 +50,7 @@ namespace Assets.Scripts.UI
         {
             foreach (var button in EquipmentButtons)
             {
-                button.onValueChanged.AddListener(this.OnEquipmentToogleValueChange);
+                button.onValueChanged.AddListener(this.OnEquipmentToggleValueChange);
             }
         }
 
@@ -58,7 +58,7 @@ namespace Assets.Scripts.UI
         /// The equipment is read from the currently selected UI object, so this relies on the click
         /// having selected that toggle.
         /// </summary>
-        private void OnEquipmentToogleValueChange(bool value)
+        private void OnEquipmentToggleValueChange(bool value)
         {
             if (value == false)
             {

@@ -386,7 +386,7 @@ namespace Assets.Scripts.UI
             AvatarSubmitButton.interactable = CityNameInput.text.Trim().Length >= CityNameMinimumLenght;
         }
 
-        private void OnCityNameInputValueChanged(string arg0)
+        private void OnCityNameInputValueChanged(string value)
         {
             AvatarSubmitButton.interactable = Player.Instance.Avatar > 0 && CityNameInput.text.Trim().Length >= CityNameMinimumLenght;
         }

@@ -49,14 +49,14 @@ namespace Assets.Scripts.UI
             set
             {
                 // The old value is kept so listeners receive both the previous and the new state.
-                OptionsState optionsState = this._state;
-                Debug.Log("OptionsState: " + optionsState + " > " + value);
+                OptionsState oldState = this._state;
+                Debug.Log("OptionsState: " + oldState + " > " + value);
                 this._state = value;
                 // Listeners run on every assignment, even when the value does not change, so
                 // re-entering Normal still resets the panels.
                 if (this.StateChangeEvent != null)
                 {
-                    this.StateChangeEvent(optionsState, value);
+                    this.StateChangeEvent(oldState, value);
                 }
             }
         }
@@ -153,14 +153,14 @@ namespace Assets.Scripts.UI
             // Referral and offers requests share one endpoint; the "btn-send-..." field tells the
             // two apart.
             string url = GameManager.Host + this.SendMailScriptUrl;
-            string text = this.ReferralMailInputField.text;
-            WWWForm wWWForm = new WWWForm();
-            wWWForm.AddField("btn-send-invite", "1");
-            wWWForm.AddField("tokenCode", Player.Instance.TokenCode);
-            wWWForm.AddField("userId", Player.Instance.Id);
-            wWWForm.AddField("email", text);
+            string email = this.ReferralMailInputField.text;
+            WWWForm form = new WWWForm();
+            form.AddField("btn-send-invite", "1");
+            form.AddField("tokenCode", Player.Instance.TokenCode);
+            form.AddField("userId", Player.Instance.Id);
+            form.AddField("email", email);
 
-            StartCoroutine(GameManager.Instance.RemoteServer.SendFormCoroutine(url, wWWForm));
+            StartCoroutine(GameManager.Instance.RemoteServer.SendFormCoroutine(url, form));
             // Input stays locked until OnServerResponse or a state change unlocks it again.
             this.ReferralSendButton.interactable = false;
             this.ReferralMailInputField.interactable = false;
@@ -169,13 +169,13 @@ namespace Assets.Scripts.UI
         public void SendOffers()
         {
             string url = GameManager.Host + this.SendMailScriptUrl;
-            WWWForm wWWForm = new WWWForm();
-            wWWForm.AddField("btn-send-offers", "1");
-            wWWForm.AddField("tokenCode", Player.Instance.TokenCode);
-            wWWForm.AddField("userId", Player.Instance.Id);
-            wWWForm.AddField("email", Player.Instance.Email);
+            WWWForm form = new WWWForm();
+            form.AddField("btn-send-offers", "1");
+            form.AddField("tokenCode", Player.Instance.TokenCode);
+            form.AddField("userId", Player.Instance.Id);
+            form.AddField("email", Player.Instance.Email);
 
-            StartCoroutine(GameManager.Instance.RemoteServer.SendFormCoroutine(url, wWWForm));
+            StartCoroutine(GameManager.Instance.RemoteServer.SendFormCoroutine(url, form));
             this.State = OptionsState.SendOffers;
         }
     }

@@ -48,12 +48,11 @@ namespace Assets.Scripts.UI
             }
             // Forces layout first so the target's localPosition is up to date before it is read.
             Canvas.ForceUpdateCanvases();
-            Vector2 vector = scrollRect.viewport.localPosition;
-            Vector2 vector2 = target.localPosition;
+            Vector2 viewportPosition = scrollRect.viewport.localPosition;
+            Vector2 targetPosition = target.localPosition;
             // Moves the content by the negated viewport and target offsets, which brings the
             // target to the viewport's origin.
-            Vector2 vector3 = new Vector2(0f - (vector.x + vector2.x), 0f - (vector.y + vector2.y));
-            scrollRect.content.localPosition = vector3;
+            scrollRect.content.localPosition = new Vector2(-(viewportPosition.x + targetPosition.x), -(viewportPosition.y + targetPosition.y));
         }
 
         private void OnEnable()
@@ -149,17 +148,17 @@ namespace Assets.Scripts.UI
                 // Agency ranks count only members of the player's agency, in list order.
                 if (s.agencyId == Player.Instance.AgencyId)
                 {
-                    var scoreLine2 = Instantiate(ScoreLinePrefab);
-                    scoreLine2.Name = s.userName;
-                    scoreLine2.Position = agencyPosition;
-                    scoreLine2.Score = s.score;
-                    scoreLine2.transform.SetParent(this.AgencyScoreboardScrollRect.content);
-                    scoreLine2.transform.localScale = Vector3.one;
+                    var agencyScoreLine = Instantiate(ScoreLinePrefab);
+                    agencyScoreLine.Name = s.userName;
+                    agencyScoreLine.Position = agencyPosition;
+                    agencyScoreLine.Score = s.score;
+                    agencyScoreLine.transform.SetParent(this.AgencyScoreboardScrollRect.content);
+                    agencyScoreLine.transform.localScale = Vector3.one;
 
                     if (s.userId == Player.Instance.Id)
                     {
-                        scoreLine2.Highlighted = true;
-                        _selfAgencyScoreLineBehaviour = scoreLine2;
+                        agencyScoreLine.Highlighted = true;
+                        _selfAgencyScoreLineBehaviour = agencyScoreLine;
                     }
 
                     agencyPosition++;

@@ -16,7 +16,7 @@ namespace Assets.Scripts.UI
 
         private SelectedEquipmentState _state;
 
-        private Equipment _equipement;
+        private Equipment _equipment;
 
         public SelectedEquipmentState State
         {
@@ -35,11 +35,11 @@ namespace Assets.Scripts.UI
         {
             get
             {
-                return this._equipement;
+                return this._equipment;
             }
             set
             {
-                this._equipement = value;
+                this._equipment = value;
                 if (value != null)
                 {
                     base.GetComponentInChildren<Text>().text = value.Name;
