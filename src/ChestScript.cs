@@ -1,6 +1,7 @@
 using System;
 using Assets.Scripts.Model;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Assets.Scripts
@@ -48,9 +49,9 @@ namespace Assets.Scripts
 
         private void OnEnable()
         {
-            if (!(global::UnityEngine.EventSystems.EventSystem.current == null) && !(ChestButton == null))
+            if (EventSystem.current != null && ChestButton != null)
             {
-                global::UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ChestButton.gameObject);
+                EventSystem.current.SetSelectedGameObject(ChestButton.gameObject);
             }
 
             // Fetch the best score of the current mini-game

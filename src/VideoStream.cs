@@ -74,26 +74,26 @@ namespace Assets.Scripts
             this._videoPlayer.controlledAudioTrackCount = 1;
             this._videoPlayer.EnableAudioTrack(0, true);
             this._videoPlayer.SetTargetAudioSource(0, this._audioSource);
-            this._videoPlayer.clockResyncOccurred += delegate (UnityEngine.Video.VideoPlayer source, double seconds)
+            this._videoPlayer.clockResyncOccurred += delegate (VideoPlayer source, double seconds)
             {
                 Debug.Log("clockResyncOccurred:" + seconds + "");
             };
-            this._videoPlayer.errorReceived += delegate (UnityEngine.Video.VideoPlayer source, string message)
+            this._videoPlayer.errorReceived += delegate (VideoPlayer source, string message)
             {
                 Debug.LogError("errorReceived:" + message);
                 // Any playback error ends the video as if it were skipped, so VideoStopped still
                 // fires.
                 this.Stop();
             };
-            this._videoPlayer.frameDropped += delegate (UnityEngine.Video.VideoPlayer source)
+            this._videoPlayer.frameDropped += delegate (VideoPlayer source)
             {
                 Debug.LogWarning("frameDropped");
             };
-            this._videoPlayer.frameReady += delegate (UnityEngine.Video.VideoPlayer source, long idx)
+            this._videoPlayer.frameReady += delegate (VideoPlayer source, long idx)
             {
                 Debug.Log("frameReady: " + idx + "");
             };
-            this._videoPlayer.seekCompleted += delegate (UnityEngine.Video.VideoPlayer source)
+            this._videoPlayer.seekCompleted += delegate (VideoPlayer source)
             {
                 Debug.Log("seekCompleted");
             };

@@ -643,7 +643,7 @@ namespace Assets.Scripts.Model
             var selectedEquipments = new List<SelectedEquipmentItem>();
             var askedQuestions = new List<AskedQuestionItem>();
 
-            foreach (var client in Assets.Scripts.Model.Client.GetAll())
+            foreach (var client in Client.GetAll())
             {
                 selectedEquipments.AddRange(client.SelectedEquipments.Select(selectedEquipment => new SelectedEquipmentItem
                 {

@@ -150,7 +150,7 @@ namespace Assets.Scripts.Model
         private void Initialize()
         {
             var points = 0;
-            foreach (var client in Assets.Scripts.Model.Client.GetAll())
+            foreach (var client in Client.GetAll())
             {
                 MaximumPoints += client.SatisfactionMax;
                 points += client.Satisfaction;

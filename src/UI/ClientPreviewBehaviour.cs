@@ -42,7 +42,6 @@ namespace Assets.Scripts.UI
                     () =>
                     {
                         this.CityUiManager.State = CityUiState.ClientDetail;
-                        return;
                     });
             this.CityUiManager.HudBehaviour.ProgressBar.AnimationStartEvent += () =>
             {

@@ -61,7 +61,7 @@ namespace Assets.Scripts.UI
             }
         }
 
-        public event OptionsBehaviour.StateChangeAction StateChangeEvent;
+        public event StateChangeAction StateChangeEvent;
 
         private void Awake()
         {

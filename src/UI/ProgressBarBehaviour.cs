@@ -33,7 +33,7 @@ namespace Assets.Scripts.UI
         {
             get
             {
-                return this._animator ?? (this._animator = base.GetComponent<Animator>());
+                return this._animator ?? (this._animator = this.GetComponent<Animator>());
             }
         }
 
@@ -103,9 +103,9 @@ namespace Assets.Scripts.UI
             }
         }
 
-        public event ProgressBarBehaviour.AnimationAction AnimationStartEvent;
+        public event AnimationAction AnimationStartEvent;
 
-        public event ProgressBarBehaviour.AnimationAction AnimationEndEvent;
+        public event AnimationAction AnimationEndEvent;
 
         private void Awake()
         {

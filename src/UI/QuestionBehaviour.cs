@@ -75,7 +75,7 @@ namespace Assets.Scripts.UI
         {
             get
             {
-                return this._animator ?? (this._animator = base.GetComponent<Animator>());
+                return this._animator ?? (this._animator = this.GetComponent<Animator>());
             }
         }
 
@@ -111,9 +111,9 @@ namespace Assets.Scripts.UI
             }
         }
 
-        public event QuestionBehaviour.QuestionAction QuestionClickEvent;
+        public event QuestionAction QuestionClickEvent;
 
-        public event QuestionBehaviour.QuestionAction EquipmentClickEvent;
+        public event QuestionAction EquipmentClickEvent;
 
         private void Awake()
         {

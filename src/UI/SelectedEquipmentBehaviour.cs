@@ -27,7 +27,7 @@ namespace Assets.Scripts.UI
             set
             {
                 this._state = value;
-                base.GetComponent<Animator>().SetInteger("state", (int)this._state);
+                this.GetComponent<Animator>().SetInteger("state", (int)this._state);
             }
         }
 
@@ -42,14 +42,14 @@ namespace Assets.Scripts.UI
                 this._equipment = value;
                 if (value != null)
                 {
-                    base.GetComponentInChildren<Text>().text = value.Name;
+                    this.GetComponentInChildren<Text>().text = value.Name;
                     // Correct when the selected client's equipment list holds this item; needs a
                     // CityUiManager in the scene.
                     this.State = (FindObjectOfType<CityUiManager>().SelectedClient.Equipments.Contains(value) ? SelectedEquipmentState.Good : SelectedEquipmentState.Bad);
                 }
                 else
                 {
-                    base.GetComponentInChildren<Text>().text = this.DefaultText;
+                    this.GetComponentInChildren<Text>().text = this.DefaultText;
                     this.State = SelectedEquipmentState.Empty;
                 }
             }
