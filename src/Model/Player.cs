@@ -191,10 +191,10 @@ namespace Assets.Scripts.Model
         {
             var rate = Points / (1f * MaximumPoints);
 
-            if (rate < 0.33333334f)
+            if (rate < 1f / 3f)
                 return 1;
 
-            if (rate < 0.6666667f)
+            if (rate < 2f / 3f)
                 return 2;
 
             return 3;

@@ -40,8 +40,8 @@ namespace Assets.Scripts.UI
                     this.EquipmentDetailsGameObject.SetActive(true);
                     this.EquipmentNameText.text = this._selectedEquipment.Name;
                     this.EquipmentDescText.text = this._selectedEquipment.Description;
-                    // Buy stays disabled below 10 coins.
-                    this.BuyButton.interactable = Player.Instance.Coins >= 10;
+                    // Buy stays disabled while the player can't pay the equipment's price.
+                    this.BuyButton.interactable = Player.Instance.Coins >= this._selectedEquipment.Price;
                 }
             }
         }

@@ -670,7 +670,7 @@ namespace Assets.Scripts.UI
         {
             string cityName = CityNameInput.text;
 
-            if (cityName.Length < 3)
+            if (cityName.Length < CityNameMinimumLenght)
             {
                 DisplayMessage("Le nom de la ville doit comporter au moins 3 caracteres", ErrorColor);
                 return;
