@@ -170,8 +170,6 @@ namespace Assets.Scripts.UI
         }
 
 
-#region activity new code
-
         private void Awake()
         {
             DebugPanel.SetActive(GameManager.IsDebug);
@@ -362,8 +360,6 @@ namespace Assets.Scripts.UI
             Locked = true;
         }
 
-
-#endregion
 
         private void OnAvatarButtonClick()
         {
