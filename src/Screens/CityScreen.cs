@@ -81,75 +81,75 @@ namespace Assets.Scripts
 
             // HUD
             var hudObject = UiFactory.Node("Hud", ui.transform);
-            var h = hudObject.transform;
+            var hudPanel = hudObject.transform;
             // For the stand-in only (the animation assets are missing): the level change animation loads the level.
             hudObject.AddComponent<Animator>().SetStateEvents("HUDCanvasChangeLevel", "LoadLevel");
             var hud = manager.HudBehaviour = hudObject.AddComponent<HUDBehaviour>();
-            hud.AvatarImage = UiFactory.Picture("HudAvatar", h, UiFactory.BlankSprite("DefaultAvatar"));
-            hud.UsernameText = UiFactory.Label("HudUserName", h);
-            hud.CityNameText = UiFactory.Label("HudCityName", h);
-            hud.CoinCounter = CoinCounter("HudCoins", h);
-            hud.ProgressBar = ProgressBar("HudProgress", h);
+            hud.AvatarImage = UiFactory.Picture("HudAvatar", hudPanel, UiFactory.BlankSprite("DefaultAvatar"));
+            hud.UsernameText = UiFactory.Label("HudUserName", hudPanel);
+            hud.CityNameText = UiFactory.Label("HudCityName", hudPanel);
+            hud.CoinCounter = CoinCounter("HudCoins", hudPanel);
+            hud.ProgressBar = ProgressBar("HudProgress", hudPanel);
             hud.CityLevelManager = levels;
             foreach (var level in new[] { 1, 2, 3 })
             {
-                var levelObjects = new[] { UiFactory.Node("Level" + level + "Decor", levels.transform), UiFactory.Label("CityLevel" + level, h, "Niveau " + level).gameObject };
+                var levelObjects = new[] { UiFactory.Node("Level" + level + "Decor", levels.transform), UiFactory.Label("CityLevel" + level, hudPanel, "Niveau " + level).gameObject };
                 if (level == 1) levels.Level1GameObjects = levelObjects;
                 else if (level == 2) levels.Level2GameObjects = levelObjects;
                 else levels.Level3GameObjects = levelObjects;
             }
-            hud.SoundToggle = UiFactory.Toggle("SoundToggle", h, true);
-            hud.MessageText = UiFactory.Label("HudMessage", h);
-            UiFactory.Button("CloseMessageButton", h, hud.CloseMessage);
+            hud.SoundToggle = UiFactory.Toggle("SoundToggle", hudPanel, true);
+            hud.MessageText = UiFactory.Label("HudMessage", hudPanel);
+            UiFactory.Button("CloseMessageButton", hudPanel, hud.CloseMessage);
             hud.LockableButtons = new[]
             {
-                UiFactory.Button("OptionsButton", h, () => manager.State = CityUiState.Options),
-                UiFactory.Button("ScoreButton", h, () => manager.State = CityUiState.Score),
-                UiFactory.Button("TutorialButton", h, () => manager.State = CityUiState.Tutorial),
-                UiFactory.Button("MiniGamesButton", h, () => manager.State = CityUiState.MiniGameLauncher)
+                UiFactory.Button("OptionsButton", hudPanel, () => manager.State = CityUiState.Options),
+                UiFactory.Button("ScoreButton", hudPanel, () => manager.State = CityUiState.Score),
+                UiFactory.Button("TutorialButton", hudPanel, () => manager.State = CityUiState.Tutorial),
+                UiFactory.Button("MiniGamesButton", hudPanel, () => manager.State = CityUiState.MiniGameLauncher)
             };
 
             manager.Panels = Enum.GetNames(typeof(CityUiState)).Select(state => UiFactory.Node(state + "Panel", ui.transform, false)).ToArray();
 
             // Client card
-            var p = manager.Panels[(int)CityUiState.ClientPreview].transform;
-            var preview = p.gameObject.AddComponent<ClientPreviewBehaviour>();
-            preview.Avatar = UiFactory.Picture("PreviewAvatar", p);
-            preview.NameText = UiFactory.Label("PreviewName", p);
-            preview.JobText = UiFactory.Label("PreviewJob", p);
-            preview.DetailsButton = UiFactory.Button("DetailsButton", p);
-            preview.ExitButton = UiFactory.Button("ExitButton", p, camera.Unselect);
-            preview.CollectGameObject = UiFactory.Node("CollectBadge", p);
+            var panel = manager.Panels[(int)CityUiState.ClientPreview].transform;
+            var preview = panel.gameObject.AddComponent<ClientPreviewBehaviour>();
+            preview.Avatar = UiFactory.Picture("PreviewAvatar", panel);
+            preview.NameText = UiFactory.Label("PreviewName", panel);
+            preview.JobText = UiFactory.Label("PreviewJob", panel);
+            preview.DetailsButton = UiFactory.Button("DetailsButton", panel);
+            preview.ExitButton = UiFactory.Button("ExitButton", panel, camera.Unselect);
+            preview.CollectGameObject = UiFactory.Node("CollectBadge", panel);
             preview.CollectNumText = UiFactory.Label("CollectCount", preview.CollectGameObject.transform);
             UiFactory.Button("CollectButton", preview.CollectGameObject.transform, preview.Collect);
 
             // Client details
-            p = manager.Panels[(int)CityUiState.ClientDetail].transform;
-            var details = manager.ClientDetailsBehaviour = p.gameObject.AddComponent<ClientDetailsBehaviour>();
-            details.CoinCounter = CoinCounter("DetailsCoins", p);
-            details.QuitButton = UiFactory.Button("QuitDetailsButton", p, () => manager.State = CityUiState.ClientPreview);
-            details.ClientPanel = UiFactory.Node("ClientPanel", p);
+            panel = manager.Panels[(int)CityUiState.ClientDetail].transform;
+            var details = manager.ClientDetailsBehaviour = panel.gameObject.AddComponent<ClientDetailsBehaviour>();
+            details.CoinCounter = CoinCounter("DetailsCoins", panel);
+            details.QuitButton = UiFactory.Button("QuitDetailsButton", panel, () => manager.State = CityUiState.ClientPreview);
+            details.ClientPanel = UiFactory.Node("ClientPanel", panel);
             details.ClientPanel.AddComponent<Animator>();
-            var c = details.ClientPanel.transform;
-            details.Avatar = UiFactory.Picture("DetailsAvatar", c);
-            details.NameText = UiFactory.Label("DetailsName", c);
-            details.JobText = UiFactory.Label("DetailsJob", c);
-            details.DescriptionText = UiFactory.Label("DetailsDescription", c);
-            details.ProgressBar = ProgressBar("Satisfaction", c);
-            UiFactory.Button("DescriptionButton", c, details.GoToClientDescription);
-            UiFactory.Button("ClientPageButton", c, details.GoToClientPage);
-            var slotObject = UiFactory.Node("EquipmentSlot", c);
+            var clientPanel = details.ClientPanel.transform;
+            details.Avatar = UiFactory.Picture("DetailsAvatar", clientPanel);
+            details.NameText = UiFactory.Label("DetailsName", clientPanel);
+            details.JobText = UiFactory.Label("DetailsJob", clientPanel);
+            details.DescriptionText = UiFactory.Label("DetailsDescription", clientPanel);
+            details.ProgressBar = ProgressBar("Satisfaction", clientPanel);
+            UiFactory.Button("DescriptionButton", clientPanel, details.GoToClientDescription);
+            UiFactory.Button("ClientPageButton", clientPanel, details.GoToClientPage);
+            var slotObject = UiFactory.Node("EquipmentSlot", clientPanel);
             slotObject.AddComponent<Animator>();
             var slot = slotObject.AddComponent<SelectedEquipmentBehaviour>();
             UiFactory.Label("EquipmentSlotText", slotObject.transform, slot.DefaultText);
             // The slot shows the client's equipment at its index whenever the details change.
             details.StateChangeEvent += (oldState, newState) => slot.Equipment = manager.SelectedClient.SelectedEquipments.ElementAtOrDefault(slot.Index);
-            details.Questions = new[] { 1, 2, 3 }.Select(n => Question(n, p)).ToArray();
-            details.ReplyPanel = UiFactory.Node("ReplyPanel", p);
+            details.Questions = new[] { 1, 2, 3 }.Select(n => Question(n, panel)).ToArray();
+            details.ReplyPanel = UiFactory.Node("ReplyPanel", panel);
             details.QuestionText = UiFactory.Label("ReplyQuestion", details.ReplyPanel.transform);
             details.ReplyText = UiFactory.Label("ReplyText", details.ReplyPanel.transform);
             UiFactory.Button("CloseReplyButton", details.ReplyPanel.transform, details.GoToClientPage);
-            var list = details.EquipmentList = UiFactory.Node("EquipmentList", p).AddComponent<EquipmentListBehaviour>();
+            var list = details.EquipmentList = UiFactory.Node("EquipmentList", panel).AddComponent<EquipmentListBehaviour>();
             var group = list.gameObject.AddComponent<ToggleGroup>();
             group.allowSwitchOff = true;
             list.EquipmentButtons = new[] { 1, 2, 3, 4 }.Select(n =>
@@ -166,52 +166,52 @@ namespace Assets.Scripts
             UiFactory.Button("CloseEquipmentsButton", list.transform, details.GoToClientPage);
 
             // Mini-games
-            p = manager.Panels[(int)CityUiState.MiniGameLauncher].transform;
-            var launcher = p.gameObject.AddComponent<MiniGameLauncherBehaviour>();
-            UiFactory.Button("MiniGame1Button", p, () => launcher.LoadMiniGame(1));
-            UiFactory.Button("CloseMiniGamesButton", p, toNavigation);
+            panel = manager.Panels[(int)CityUiState.MiniGameLauncher].transform;
+            var launcher = panel.gameObject.AddComponent<MiniGameLauncherBehaviour>();
+            UiFactory.Button("MiniGame1Button", panel, () => launcher.LoadMiniGame(1));
+            UiFactory.Button("CloseMiniGamesButton", panel, toNavigation);
 
             UiFactory.Button("RecenterButton", manager.Panels[(int)CityUiState.Navigation].transform, camera.ResetPosition);
 
             // Options
-            p = manager.Panels[(int)CityUiState.Options].transform;
-            var options = p.gameObject.AddComponent<OptionsBehaviour>();
-            options.MainPanel = UiFactory.Node("OptionsMain", p);
-            var m = options.MainPanel.transform;
-            options.MusicToggle = UiFactory.Toggle("MusicToggle", m, true);
-            options.SfxToogle = UiFactory.Toggle("SfxToggle", m, true);
-            UiFactory.Button("ReferralButton", m, options.GotoReferral);
-            options.OffersSendButton = UiFactory.Button("SendOffersButton", m, options.SendOffers);
+            panel = manager.Panels[(int)CityUiState.Options].transform;
+            var options = panel.gameObject.AddComponent<OptionsBehaviour>();
+            options.MainPanel = UiFactory.Node("OptionsMain", panel);
+            var mainPanel = options.MainPanel.transform;
+            options.MusicToggle = UiFactory.Toggle("MusicToggle", mainPanel, true);
+            options.SfxToogle = UiFactory.Toggle("SfxToggle", mainPanel, true);
+            UiFactory.Button("ReferralButton", mainPanel, options.GotoReferral);
+            options.OffersSendButton = UiFactory.Button("SendOffersButton", mainPanel, options.SendOffers);
             options.OffersSendButton.gameObject.AddComponent<Animator>();
-            options.ReferralPanel = UiFactory.Node("ReferralPanel", p);
-            var r = options.ReferralPanel.transform;
-            options.ReferralMailInputField = UiFactory.Field("ReferralEmail", r, InputField.ContentType.EmailAddress);
-            options.ReferralSendButton = UiFactory.Button("SendInvitationButton", r, options.SendInvitation);
-            UiFactory.Button("BackToOptionsButton", r, options.GotoMain);
-            options.ResponseText = UiFactory.Label("OptionsResponse", p);
-            UiFactory.Button("CloseOptionsButton", p, toNavigation);
+            options.ReferralPanel = UiFactory.Node("ReferralPanel", panel);
+            var referralPanel = options.ReferralPanel.transform;
+            options.ReferralMailInputField = UiFactory.Field("ReferralEmail", referralPanel, InputField.ContentType.EmailAddress);
+            options.ReferralSendButton = UiFactory.Button("SendInvitationButton", referralPanel, options.SendInvitation);
+            UiFactory.Button("BackToOptionsButton", referralPanel, options.GotoMain);
+            options.ResponseText = UiFactory.Label("OptionsResponse", panel);
+            UiFactory.Button("CloseOptionsButton", panel, toNavigation);
 
             // Tutorial: the video's image and stream wake before the tutorial plays it.
-            p = manager.Panels[(int)CityUiState.Tutorial].transform;
-            p.gameObject.AddComponent<RawImage>();
-            var video = p.gameObject.AddComponent<VideoStream>();
-            video.LoadingGameObject = UiFactory.Label("VideoLoading", p, "Chargement de la vidéo...").gameObject;
-            video.SkipButton = UiFactory.Button("SkipVideoButton", p);
-            p.gameObject.AddComponent<TutorialBehaviour>().VideoStream = video;
+            panel = manager.Panels[(int)CityUiState.Tutorial].transform;
+            panel.gameObject.AddComponent<RawImage>();
+            var video = panel.gameObject.AddComponent<VideoStream>();
+            video.LoadingGameObject = UiFactory.Label("VideoLoading", panel, "Chargement de la vidéo...").gameObject;
+            video.SkipButton = UiFactory.Button("SkipVideoButton", panel);
+            panel.gameObject.AddComponent<TutorialBehaviour>().VideoStream = video;
 
             // Scores
-            p = manager.Panels[(int)CityUiState.Score].transform;
-            var scoring = p.gameObject.AddComponent<ScoringBehaviour>();
-            scoring.UserNameText = UiFactory.Label("ScoreUserName", p);
-            scoring.AgencyText = UiFactory.Label("ScoreAgency", p);
-            scoring.CityNameText = UiFactory.Label("ScoreCityName", p);
-            scoring.CapitalText = UiFactory.Label("ScoreCapital", p);
-            scoring.SponsoredText = UiFactory.Label("ScoreSponsored", p);
-            scoring.SponsoredGameObjects = new[] { UiFactory.Label("ScoreSponsoredTitle", p, "Parrainages").gameObject, scoring.SponsoredText.gameObject };
-            scoring.TotalText = UiFactory.Label("ScoreTotal", p);
-            scoring.ProgressBar = ProgressBar("ScoreProgress", p);
-            scoring.UserScoreboardScrollRect = Scoreboard("UserScoreboard", p);
-            scoring.AgencyScoreboardScrollRect = Scoreboard("AgencyScoreboard", p);
+            panel = manager.Panels[(int)CityUiState.Score].transform;
+            var scoring = panel.gameObject.AddComponent<ScoringBehaviour>();
+            scoring.UserNameText = UiFactory.Label("ScoreUserName", panel);
+            scoring.AgencyText = UiFactory.Label("ScoreAgency", panel);
+            scoring.CityNameText = UiFactory.Label("ScoreCityName", panel);
+            scoring.CapitalText = UiFactory.Label("ScoreCapital", panel);
+            scoring.SponsoredText = UiFactory.Label("ScoreSponsored", panel);
+            scoring.SponsoredGameObjects = new[] { UiFactory.Label("ScoreSponsoredTitle", panel, "Parrainages").gameObject, scoring.SponsoredText.gameObject };
+            scoring.TotalText = UiFactory.Label("ScoreTotal", panel);
+            scoring.ProgressBar = ProgressBar("ScoreProgress", panel);
+            scoring.UserScoreboardScrollRect = Scoreboard("UserScoreboard", panel);
+            scoring.AgencyScoreboardScrollRect = Scoreboard("AgencyScoreboard", panel);
             var line = UiFactory.Node("ScoreLine", UiFactory.Node("Templates", root.transform, false).transform).AddComponent<ScoreLineBehaviour>();
             line.PositionText = UiFactory.Label("ScorePosition", line.transform);
             line.NameText = UiFactory.Label("ScoreName", line.transform);
@@ -219,7 +219,7 @@ namespace Assets.Scripts
             line.NormalColor = Color.white;
             line.HighlightColor = Color.yellow;
             scoring.ScoreLinePrefab = line;
-            UiFactory.Button("CloseScoreButton", p, toNavigation);
+            UiFactory.Button("CloseScoreButton", panel, toNavigation);
 
             root.SetActive(true);
         }
