@@ -136,7 +136,7 @@ namespace UnityEngine
             if (!go.activeInHierarchy) { Debug.LogError("Coroutine couldn't be started because " + name + " is inactive"); return null; }
             return World.StartCoroutine(this, routine);
         }
-        public void StopAllCoroutines() { World.StopCoroutines(this, null); }
+        public void StopAllCoroutines() { World.StopCoroutines(this); }
     }
 
     public class YieldInstruction { }

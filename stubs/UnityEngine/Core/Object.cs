@@ -31,7 +31,7 @@ namespace UnityEngine
         // No scene is ever loaded here, so every object already stays.
         public static void DontDestroyOnLoad(Object target) { }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)World.Clone(original, null); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)World.Clone(original); }
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }

@@ -75,7 +75,7 @@ namespace UnityStandIn
         static void Disable(Behaviour b)
         {
             Call(b, "OnDisable");
-            if (b is MonoBehaviour mb) StopCoroutines(mb, null);
+            if (b is MonoBehaviour mb) StopCoroutines(mb);
         }
 
         internal static void HierarchyChanged(GameObject go, bool was)
@@ -111,7 +111,7 @@ namespace UnityStandIn
                 go.transform.parentT?.children.Remove(go.transform);
                 foreach (var g in tree)
                 {
-                    foreach (var c in g.components) { c.destroyed = true; if (c is MonoBehaviour mb) StopCoroutines(mb, null); }
+                    foreach (var c in g.components) { c.destroyed = true; if (c is MonoBehaviour mb) StopCoroutines(mb); }
                     Objects.Remove(g);
                     g.destroyed = true;
                 }
@@ -126,7 +126,7 @@ namespace UnityStandIn
                 }
                 c.gameObject.components.Remove(c);
                 c.destroyed = true;
-                if (c is MonoBehaviour mb) StopCoroutines(mb, null);
+                if (c is MonoBehaviour mb) StopCoroutines(mb);
             }
             else obj.destroyed = true;
         }
@@ -141,10 +141,10 @@ namespace UnityStandIn
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (var co in coroutines)
-                if (co.owner == (object)owner && (routine == null || co.stack.Contains(routine))) co.stopped = true;
+                if (co.owner == (object)owner) co.stopped = true;
         }
 
         static void Step(Coroutine co)
@@ -234,7 +234,7 @@ namespace UnityStandIn
         }
 
         // ---- Instantiate ----
-        internal static Object Clone(Object original, Transform parent)
+        internal static Object Clone(Object original)
         {
             var src = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -261,7 +261,6 @@ namespace UnityStandIn
             Make(src, null);
             foreach (var kv in map.ToArray()) if (kv.Key is Component from) CopyFields(from, kv.Value, typeof(Object), map);
             foreach (var (from, to) in made) to.active = from.active;
-            if (parent != null) { root.transform.parentT = parent; parent.children.Add(root.transform); }
             HierarchyChanged(root, false);
             return (Object)map[original];
         }
