@@ -76,7 +76,7 @@ namespace Assets.Scripts
             this._videoPlayer.SetTargetAudioSource(0, this._audioSource);
             this._videoPlayer.clockResyncOccurred += delegate (VideoPlayer source, double seconds)
             {
-                Debug.Log("clockResyncOccurred:" + seconds + "");
+                Debug.Log("clockResyncOccurred:" + seconds);
             };
             this._videoPlayer.errorReceived += delegate (VideoPlayer source, string message)
             {
@@ -91,7 +91,7 @@ namespace Assets.Scripts
             };
             this._videoPlayer.frameReady += delegate (VideoPlayer source, long idx)
             {
-                Debug.Log("frameReady: " + idx + "");
+                Debug.Log("frameReady: " + idx);
             };
             this._videoPlayer.seekCompleted += delegate (VideoPlayer source)
             {

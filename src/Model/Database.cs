@@ -81,8 +81,8 @@ namespace Assets.Scripts.Model
 
         public static IEnumerator SendForm(string url, WWWForm form, ProcessResponseText callback, object args = null)
         {
-            var requeststring = url + "\n" + System.Text.Encoding.Default.GetString(form.data);
-            Debug.Log("Send form request to " + requeststring);
+            var requestString = url + "\n" + System.Text.Encoding.Default.GetString(form.data);
+            Debug.Log("Send form request to " + requestString);
 
             var headers = form.headers;
             headers["Accept"] = "application/json";
@@ -105,7 +105,7 @@ namespace Assets.Scripts.Model
 
                 if (callback(www.text, args))
                 {
-                    Debug.Log("DataProcessed from request " + requeststring);
+                    Debug.Log("DataProcessed from request " + requestString);
                     if (DataProcessedEvent != null)
                         DataProcessedEvent(www.text);
                 }
